@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 
 namespace AutoUpdate.Util
 {
@@ -9,13 +10,13 @@ namespace AutoUpdate.Util
     {
         public static string AddBs(this string value)
         {
-            if (value[value.Length - 1].Equals('\\'))
+            if (value[value.Length - 1].Equals(Path.DirectorySeparatorChar))
             {
                 return value;
             }
             else
             {
-                return value + "\\";
+                return value + Path.DirectorySeparatorChar;
             }
 
         }

@@ -163,7 +163,7 @@ namespace AutoUpdate.Util
             try
             {
                 String scriptName = "AutoUpdate.sql";
-                String directoryScriptSQL = @"Userprograms\Scripts\";
+                String directoryScriptSQL = Path.Combine("Userprograms", "Scripts").AddBs();
                 String scriptUpdateVersion = string.Format(@"INSERT INTO LOJA_EVENTOS_LOG( CODIGO_FILIAL,TERMINAL,DATA_EVENTO,ID_EVENTO,TIPO_EVENTO,HISTORICO)
                                    VALUES('{0}','0',getdate(),'1','78', 'Sistema de Update atualizado para a versao: {1}')",
                                    (config._CODIGO_FILIAL ?? "").Replace("'", "''"), (config._VERSION ?? "").Replace("'", "''"));
