@@ -77,7 +77,7 @@ namespace AutoUpdate.Util
                 }
                 return true;
             }
-            catch (IOException)
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
             {
                 return false;
             }
@@ -95,7 +95,7 @@ namespace AutoUpdate.Util
                 foreach (FileInfo _File in diretorioApp.GetFiles(_PREFIX_RENAME + "*", SearchOption.TopDirectoryOnly))
                 {
                     String newName = _File.Directory.ToString().AddBs() + _File.Name.Replace(_PREFIX_RENAME, "");
-                    File.Move(_File.FullName, newName);
+                    File.Move(_File.FullName, newName, true);
                 }
 
                 //apaga o arquivo de controle do diretório de update
@@ -106,7 +106,7 @@ namespace AutoUpdate.Util
 
                 return true;
             }
-            catch (IOException)
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
             {
                 return false;
             }

@@ -90,6 +90,37 @@ namespace AutoUpdate.Tests
         }
 
         [Fact]
+        public void Extracao_parcial_restaura_arquivos()
+        {
+            montar(comZip: false, comScripts: true);
+            using (var zip = ZipFile.Open(Path.Combine(App, "files", "2.0_Update.zip"), ZipArchiveMode.Create))
+                foreach (string nome in new[] { "a.txt", "b.txt", "a.txt" })
+                    using (var w = new StreamWriter(zip.CreateEntry(nome).Open())) w.Write("novo");
+            string[] log = executar();
+
+            Assert.Equal("velho", File.ReadAllText(Path.Combine(App, "a.txt")));
+            Assert.Equal("antigo", File.ReadAllText(Path.Combine(App, "b.txt")));
+            Assert.Empty(Directory.GetFiles(App, "OLD_*"));
+            Assert.EndsWith("finalizado com erros.", log[^1]);
+        }
+
+        // Pasta da aplicação imutável (chattr +i): renomear e apagar negam acesso, mesmo como root.
+        [Fact]
+        public void Acesso_negado_registra_erro()
+        {
+            montar(comZip: true, comScripts: true);
+            Directory.CreateDirectory(Path.Combine(App, "log"));
+            void chattr(string flag) => System.Diagnostics.Process.Start("chattr", new[] { flag, App }).WaitForExit();
+            chattr("+i");
+            string[] log;
+            try { log = executar(); } finally { chattr("-i"); }
+
+            Assert.Equal("velho", File.ReadAllText(Path.Combine(App, "a.txt")));
+            Assert.Contains("não conseguiu atualizar", log[^2]);
+            Assert.EndsWith("finalizado com erros.", log[^1]);
+        }
+
+        [Fact]
         public void Sem_pasta_de_scripts_atualiza_e_registra_erro()
         {
             montar(comZip: true, comScripts: false);
