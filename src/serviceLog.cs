@@ -72,8 +72,6 @@ namespace AutoUpdate.Base
                 NomeLogAux = this.NomeLog + ".txt";
             }
 
-            indicaErro = false;
-
             try
             {
                 FileInfo arquivoLogAux = new FileInfo(this._DiretorioLog + NomeLogAux);
